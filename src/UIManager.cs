@@ -100,6 +100,7 @@ public class UIManager : MonoBehaviour
         {
             questPanel = Instantiate(buildingPanel, buildingPanel.parent);
             questPanel.name = "Quest";
+            questPanel.anchoredPosition = buildingPanel.anchoredPosition - GetPanelOffset();
             ConfigureQuestPanelFromClone();
         }
 
