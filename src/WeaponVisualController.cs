@@ -7,7 +7,7 @@ public class WeaponVisualController : MonoBehaviour
     [SerializeField] private float failPunchScale = 0.08f;
     [SerializeField] private float destroyedPunchScale = -0.5f;
     [SerializeField] private float protectedPunchScale = 0.15f;
-    [SerializeField] private float feedbackDuration = 0.4f;
+    [SerializeField] private float feedbackDuration = 0.25f;
     [SerializeField] private int feedbackVibrato = 8;
 
     private Tween feedbackTween;
