@@ -7,7 +7,6 @@ namespace DG.Tweening
 {
     public enum Ease
     {
-        Linear,
         InOutSine,
         OutQuad,
         OutCubic
@@ -87,12 +86,10 @@ namespace DG.Tweening
             {
                 case Ease.InOutSine:
                     return (1f - MathF.Cos(MathF.PI * t)) / 2f;
-                case Ease.OutQuad:
-                    return 1f - (1f - t) * (1f - t);
                 case Ease.OutCubic:
                     return 1f - (1f - t) * (1f - t) * (1f - t);
                 default:
-                    return t;
+                    return 1f - (1f - t) * (1f - t);
             }
         }
     }
