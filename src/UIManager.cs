@@ -488,14 +488,14 @@ public class UIManager : MonoBehaviour
         }
 
         lastMiningCount = miningManager.MiningCount;
-        float punchScale = message.Contains("대박") ? jackpotPunchScale : minePunchScale;
+        float miningPunchScale = message.Contains("대박") ? jackpotPunchScale : minePunchScale;
 
         if (miningText != null)
         {
             miningTextTween?.Kill();
             miningText.transform.localScale = Vector3.one;
             miningTextTween = miningText.transform
-                .DOPunchScale(Vector3.one * punchScale, 0.25f, 8, 0.8f)
+                .DOPunchScale(Vector3.one * miningPunchScale, 0.25f, 8, 0.8f)
                 .SetEase(Ease.OutQuad);
         }
 
@@ -504,7 +504,7 @@ public class UIManager : MonoBehaviour
             mineButtonTween?.Kill();
             mineButton.transform.localScale = Vector3.one;
             mineButtonTween = mineButton.transform
-                .DOPunchScale(Vector3.one * punchScale, 0.18f, 6, 0.7f)
+                .DOPunchScale(Vector3.one * miningPunchScale, 0.18f, 6, 0.7f)
                 .SetEase(Ease.OutQuad);
         }
     }
